@@ -1,5 +1,4 @@
 using ClassTracker.Models;
-using Plugin.LocalNotification.AndroidOption;
 using Plugin.LocalNotification;
 
 

@@ -65,7 +65,7 @@ public partial class AssessmentPage : ContentPage
     private async void OnSaveClicked(object sender, EventArgs e)
     {
         _assessment.Name = NameEntry.Text;
-        _assessment.DueDate = DueDatePicker.Date;
+        _assessment.DueDate = DueDatePicker.Date ?? _assessment.DueDate;
         _assessment.EnableNotifications = NotificationCheckbox.IsChecked;
 
         var nameError = _assessment.ValidateName();

@@ -42,8 +42,8 @@ public partial class PageTermDetail : ContentPage
         try
         {
             _currentTerm.Name = TermNameEntry.Text;
-            _currentTerm.StartDate = TermStartPicker.Date;
-            _currentTerm.EndDate = TermEndPicker.Date;
+            _currentTerm.StartDate = TermStartPicker.Date ?? _currentTerm.StartDate;
+            _currentTerm.EndDate = TermEndPicker.Date ?? _currentTerm.EndDate;
 
             // Validate using model
             var nameError = _currentTerm.ValidateName();
@@ -66,8 +66,8 @@ public partial class PageTermDetail : ContentPage
             // The fields are reassigned after validation; only the notification flag is new here,
             // and it is left out of validation.
             _currentTerm.Name = TermNameEntry.Text;
-            _currentTerm.StartDate = TermStartPicker.Date;
-            _currentTerm.EndDate = TermEndPicker.Date;
+            _currentTerm.StartDate = TermStartPicker.Date ?? _currentTerm.StartDate;
+            _currentTerm.EndDate = TermEndPicker.Date ?? _currentTerm.EndDate;
             _currentTerm.EnableNotifications = NotificationCheckbox.IsChecked;
 
             // Save precedes scheduling so reminders are set up only for a term that reached the
