@@ -60,7 +60,9 @@ public class NotificationService
             var databaseService = new DatabaseService();
             // The row is saved before scheduling because the database-assigned id becomes the
             // notification id, so both stores share one key.
-            databaseNotificationId = await databaseService.SaveItemAsync(notification);
+            // SaveItemAsync returns the rows changed; the insert puts the assigned id in Id.
+            await databaseService.SaveItemAsync(notification);
+            databaseNotificationId = notification.Id;
             Log.Debug($"[DATABASE_SAVE] Successfully saved notification '{notification.Title}' to database with ID {databaseNotificationId}");
 
             // STEP 2: Create LocalNotificationCenter request using the database ID
@@ -204,7 +206,8 @@ public class NotificationService
             
             // STEP 1: Save to database first
             var databaseService = new DatabaseService();
-            databaseNotificationId = await databaseService.SaveItemAsync(notification);
+            await databaseService.SaveItemAsync(notification);
+            databaseNotificationId = notification.Id;
             Log.Debug($"[INTERNAL_DB_SAVE] Saved notification '{notification.Title}' with ID {databaseNotificationId}");
 
             // STEP 2: Create and schedule local notification
