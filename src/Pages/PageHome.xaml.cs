@@ -15,9 +15,10 @@ namespace ClassTracker.Pages
         public PageHome()
         {
             InitializeComponent();
-            // Hidden on every construction, so the debug tools stay unreachable unless something
-            // sets this back to true.
+#if !DEBUG
+            // Hidden in Release builds only, so a Debug build reaches the debug tools.
             DebugToolsButton.IsVisible = false;
+#endif
         }
 
         // Refreshes data on terms list.
