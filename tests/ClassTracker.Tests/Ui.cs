@@ -1,0 +1,98 @@
+using System.Reflection;
+using ClassTracker.Pages;
+using Host;
+using Microsoft.Maui.Controls.Internals;
+
+// The tests share one data folder and one database connection.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ClassTracker.Tests;
+
+/// <summary>Starts the app on the host's stand-in phone and acts on it as a user would.</summary>
+static class Ui
+{
+    static Ui() => Phone.Install(Path.Combine(Path.GetTempPath(), $"ClassTracker.Tests.{Guid.NewGuid():N}"));
+
+    public static NavigationPage Nav { get; private set; } = null!;
+
+    public static readonly DatabaseService Db = new();
+
+    /// <summary>Starts the app anew, as the host does, once the home page has loaded its terms.</summary>
+    public static async Task<PageHome> Start()
+    {
+        Nav = (NavigationPage)Phone.Start().Page!;
+        var home = (PageHome)Nav.RootPage;
+        await Until(() => home.Get<ListView>("TermsListView").ItemsSource != null);
+        return home;
+    }
+
+    public static T Get<T>(this Page page, string name) => (T)page.FindByName(name);
+
+    public static void Click(this Page page, string text) =>
+        page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text).SendClicked();
+
+    public static async Task Until(Func<bool> done)
+    {
+        for (var tries = 0; !done(); tries++)
+        {
+            if (tries == 300) throw new TimeoutException();
+            await Task.Delay(50);
+        }
+    }
+
+    /// <summary>
+    /// The page pushed last, once its form is filled: the pages load when built and again when
+    /// they appear, and each load sets the title from the item.
+    /// </summary>
+    public static async Task<T> Opened<T>() where T : Page
+    {
+        await Until(() => Nav.CurrentPage is T { Title: not (null or "" or "Term Details" or "Course Details") });
+        await Task.Delay(200);
+        return (T)Nav.CurrentPage;
+    }
+
+    /// <summary>Answers the page's next alert or prompt as a tap would; returns its title and message.</summary>
+    public static async Task<string> Answer(this Page page, object? result = null)
+    {
+        var pending = (List<Action>)typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(page)!;
+        await Until(() => pending.Count > 0);
+        var action = pending[0];
+        pending.RemoveAt(0);
+        var args = action.Target!.GetType().GetFields().Select(f => f.GetValue(action.Target)).First(v => v is AlertArguments or PromptArguments);
+        if (args is PromptArguments prompt)
+        {
+            prompt.SetResult((string?)result);
+            return $"{prompt.Title}: {prompt.Message}";
+        }
+        var alert = (AlertArguments)args!;
+        alert.SetResult(result as bool? ?? false);
+        return $"{alert.Title}: {alert.Message}";
+    }
+
+    public static List<T> Items<T>(this Page page, string list) =>
+        page.Get<ListView>(list).ItemsSource?.Cast<T>().ToList() ?? [];
+
+    public static void Tap<T>(this Page page, string list, Func<T, bool> which) =>
+        page.Get<ListView>(list).SelectedItem = page.Items<T>(list).Single(which);
+
+    /// <summary>Runs a row's first context action, as a long press and tap on it would.</summary>
+    public static void ContextAction(this Page page, string list, object item)
+    {
+        var cell = (ViewCell)page.Get<ListView>(list).ItemTemplate.CreateContent();
+        cell.BindingContext = item;
+        ((IMenuItemController)cell.ContextActions[0]).Activate();
+    }
+}
+
+/// <summary>What the stand-in phone prints while it is open: delivered notifications and shares.</summary>
+sealed class Printed : IDisposable
+{
+    readonly TextWriter _console = Console.Out;
+    readonly StringWriter _text = new();
+
+    public Printed() => Console.SetOut(TextWriter.Synchronized(_text));
+
+    public string Text => _text.ToString();
+
+    public void Dispose() => Console.SetOut(_console);
+}
