@@ -83,9 +83,10 @@ public class CourseTests
 
         page.Click("Add Assessment");
         await page.Answer("Midterm");
+        await Until(() => page.Items<Assessment>("AssessmentsListView").Count == 1);
         page.Click("Add Note");
         await page.Answer("Reading");
-        await Until(() => page.Items<Assessment>("AssessmentsListView").Count == 1 && page.Items<Note>("NotesListView").Count == 1);
+        await Until(() => page.Items<Note>("NotesListView").Count == 1);
 
         page.Tap<Assessment>("AssessmentsListView", a => a.Name == "Midterm");
         var assessmentPage = await Opened<AssessmentPage>();
@@ -93,7 +94,7 @@ public class CourseTests
         assessmentPage.Get<DatePicker>("DueDatePicker").Date = Day(14);
         assessmentPage.Get<Picker>("TypePicker").SelectedIndex = 1;
         Assert.Equal("Success: Assessment details saved successfully", await Save(assessmentPage));
-        await Nav.PopAsync();
+        await Back();
         await Until(() => page.Items<Assessment>("AssessmentsListView").Single().DisplayName == $"Midterm Exam ({Day(14).ToShortDateString()})");
         var assessment = Assert.Single(await Db.GetAssessmentsForCourseAsync(course.Id));
         Assert.Equal((Day(14), 2), (assessment.DueDate, assessment.TypeId));
@@ -103,7 +104,7 @@ public class CourseTests
         notePage.Get<Entry>("TitleEntry").Text = "Reading list";
         notePage.Get<Editor>("NoteBody").Text = "Chapters 1 to 3";
         Assert.Equal("Success: Note saved successfully", await Save(notePage));
-        await Nav.PopAsync();
+        await Back();
         await Until(() => page.Items<Note>("NotesListView").Single().DisplayName == "Reading list");
         Assert.Equal("Chapters 1 to 3", Assert.Single(await Db.GetNotesForCourseAsync(course.Id)).Body);
     }
@@ -130,7 +131,7 @@ public class CourseTests
         assessmentPage.Get<Entry>("NameEntry").Text = "Final";
         assessmentPage.Get<DatePicker>("DueDatePicker").Date = Day(-1);
         Assert.Equal("Validation Error: Due date cannot be in the past.", await Save(assessmentPage));
-        await Nav.PopAsync();
+        await Back();
 
         page.Tap<Note>("NotesListView", n => n.Name == "Long");
         var notePage = await Opened<NotePage>();
@@ -158,9 +159,9 @@ public class CourseTests
             await Db.SaveItemAsync(new Note { Name = "Scratch", CourseId = c.Id });
         });
         page.ContextAction("AssessmentsListView", page.Items<Assessment>("AssessmentsListView")[0]);
+        await Until(() => page.Items<Assessment>("AssessmentsListView").Count == 0);
         page.ContextAction("NotesListView", page.Items<Note>("NotesListView")[0]);
-
-        await Until(() => page.Items<Assessment>("AssessmentsListView").Count == 0 && page.Items<Note>("NotesListView").Count == 0);
+        await Until(() => page.Items<Note>("NotesListView").Count == 0);
         Assert.Empty(await Db.GetAssessmentsForCourseAsync(course.Id));
         Assert.Empty(await Db.GetNotesForCourseAsync(course.Id));
         Assert.DoesNotContain(await Db.GetItemsAsync<Notification>(), n => n.AssessmentId == assessment.Id);

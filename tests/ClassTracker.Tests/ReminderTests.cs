@@ -47,10 +47,10 @@ public class ReminderTests
 
         await Save(assessmentPage, true);
         Assert.Single(await Reminders(n => n.AssessmentId == assessment.Id));
-        await Nav.PopAsync();
+        await Back();
         await Save(coursePage, true);
         Assert.Equal(["Course Start", "Course End"], (await Reminders(n => n.CourseId == course.Id)).Select(n => n.Title));
-        await Nav.PopAsync();
+        await Back();
         // The term started five days ago: only its end is still ahead.
         await Save(termPage, true);
         Assert.Equal("Term End", Assert.Single(await Reminders(n => n.TermId == term.Id)).Title);

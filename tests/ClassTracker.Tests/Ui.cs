@@ -40,16 +40,42 @@ static class Ui
         }
     }
 
-    /// <summary>
-    /// The page pushed last, once its form is filled: the pages load when built and again when
-    /// they appear, and each load sets the title from the item.
-    /// </summary>
+    /// <summary>The page pushed last, once its loads are done.</summary>
     public static async Task<T> Opened<T>() where T : Page
     {
-        await Until(() => Nav.CurrentPage is T { Title: not (null or "" or "Term Details" or "Course Details") });
-        await Task.Delay(200);
+        await Until(() => Nav.CurrentPage is T && Shown(Nav.CurrentPage).All(shown => shown != null));
+        await Settled(Nav.CurrentPage);
         return (T)Nav.CurrentPage;
     }
+
+    /// <summary>Goes back a page, once the page below has reloaded on appearing.</summary>
+    public static async Task Back()
+    {
+        await Nav.PopAsync();
+        await Settled(Nav.CurrentPage);
+    }
+
+    /// <summary>
+    /// The pages load, without being awaited, when built and again when they appear; each load
+    /// sets new lists. Done when the page shows the same for a while.
+    /// </summary>
+    static async Task Settled(Page page)
+    {
+        var before = Shown(page);
+        await Until(() =>
+        {
+            Thread.Sleep(250);
+            var now = Shown(page);
+            (var same, before) = (before.SequenceEqual(now), now);
+            return same;
+        });
+    }
+
+    /// <summary>The lists that the page shows, with its title.</summary>
+    static object?[] Shown(Page page) => page.GetVisualTreeDescendants()
+        .Where(e => e is ListView or Picker)
+        .Select(e => e is ListView list ? list.ItemsSource : ((Picker)e).ItemsSource)
+        .Append(page.Title).ToArray();
 
     /// <summary>Answers the page's next alert or prompt as a tap would; returns its title and message.</summary>
     public static async Task<string> Answer(this Page page, object? result = null)
