@@ -6,8 +6,6 @@ namespace ClassTracker.Tests;
 
 public class CourseTests
 {
-    static DateTime Day(int fromToday) => DateTime.Today.AddDays(fromToday);
-
     /// <summary>
     /// Saves a term, a course in it and what seed adds to the course, starts the app and opens
     /// the course from the term page.

@@ -7,8 +7,6 @@ namespace ClassTracker.Tests;
 
 public class ReminderTests
 {
-    static DateTime Day(int fromToday) => DateTime.Today.AddDays(fromToday);
-
     static LocalNotificationCenter Phone => LocalNotificationCenter.Current;
 
     /// <summary>The stored reminders that match, each checked to be pending on the phone under its row's id.</summary>

@@ -6,8 +6,6 @@ namespace ClassTracker.Tests;
 
 public class TermTests
 {
-    static DateTime Day(int fromToday) => DateTime.Today.AddDays(fromToday);
-
     [Fact]
     public async Task StartListsTheSavedTerms()
     {

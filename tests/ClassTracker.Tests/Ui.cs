@@ -26,6 +26,8 @@ static class Ui
         return home;
     }
 
+    public static DateTime Day(int fromToday) => DateTime.Today.AddDays(fromToday);
+
     public static T Get<T>(this Page page, string name) => (T)page.FindByName(name);
 
     public static void Click(this Page page, string text) =>
@@ -61,14 +63,11 @@ static class Ui
     /// </summary>
     static async Task Settled(Page page)
     {
-        var before = Shown(page);
-        await Until(() =>
+        for (object?[] before = [], now = Shown(page); !before.SequenceEqual(now); now = Shown(page))
         {
-            Thread.Sleep(250);
-            var now = Shown(page);
-            (var same, before) = (before.SequenceEqual(now), now);
-            return same;
-        });
+            before = now;
+            await Task.Delay(250);
+        }
     }
 
     /// <summary>The lists that the page shows, with its title.</summary>
