@@ -17,9 +17,7 @@ public class CourseTests
         var course = new Course { Name = "Biology", TermId = term.Id, StartDate = Day(1), EndDate = Day(50), CourseStatusId = 4 };
         await Db.SaveItemAsync(course);
         await (seed?.Invoke(course) ?? Task.CompletedTask);
-        var home = await Start();
-        home.Tap<Term>("TermsListView", t => t.Id == term.Id);
-        var termPage = await Opened<PageTermDetail>();
+        var termPage = await OpenTerm(term);
         termPage.Tap<Course>("CoursesListView", c => c.Id == course.Id);
         var page = await Opened<PageCourseDetail>();
         return (page, course);

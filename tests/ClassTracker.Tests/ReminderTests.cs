@@ -35,9 +35,7 @@ public class ReminderTests
         await Db.SaveItemAsync(course);
         var assessment = new Assessment { Name = "Reminded test", CourseId = course.Id, DueDate = Day(20) };
         await Db.SaveItemAsync(assessment);
-        var home = await Start();
-        home.Tap<Term>("TermsListView", t => t.Id == term.Id);
-        var termPage = await Opened<PageTermDetail>();
+        var termPage = await OpenTerm(term);
         termPage.Tap<Course>("CoursesListView", c => c.Id == course.Id);
         var coursePage = await Opened<PageCourseDetail>();
         coursePage.Tap<Assessment>("AssessmentsListView", a => a.Id == assessment.Id);

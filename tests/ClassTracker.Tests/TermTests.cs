@@ -39,9 +39,7 @@ public class TermTests
     {
         var term = new Term { Name = "To edit" };
         await Db.SaveItemAsync(term);
-        var home = await Start();
-        home.Tap<Term>("TermsListView", t => t.Id == term.Id);
-        var page = await Opened<Pages.PageTermDetail>();
+        var page = await OpenTerm(term);
 
         page.Get<Entry>("TermNameEntry").Text = " ";
         page.Click("Save Changes");
@@ -66,9 +64,7 @@ public class TermTests
     {
         var term = new Term { Name = "With courses" };
         await Db.SaveItemAsync(term);
-        var home = await Start();
-        home.Tap<Term>("TermsListView", t => t.Id == term.Id);
-        var page = await Opened<Pages.PageTermDetail>();
+        var page = await OpenTerm(term);
 
         page.Click("Add Course");
         await page.Answer("Algebra");

@@ -26,6 +26,14 @@ static class Ui
         return home;
     }
 
+    /// <summary>Starts the app and opens the saved term from the home page.</summary>
+    public static async Task<PageTermDetail> OpenTerm(Models.Term term)
+    {
+        var home = await Start();
+        home.Tap<Models.Term>("TermsListView", t => t.Id == term.Id);
+        return await Opened<PageTermDetail>();
+    }
+
     public static DateTime Day(int fromToday) => DateTime.Today.AddDays(fromToday);
 
     public static T Get<T>(this Page page, string name) => (T)page.FindByName(name);
