@@ -29,11 +29,11 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 			};
 			await db.SaveItemAsync(term);
 
-			// The course links to term id 1 and the assessments below to course id 1. They attach
-			// to the records just saved only when those records receive id 1.
+			// SaveItemAsync's insert sets Id, so the course and the assessments below attach to
+			// the records just saved.
 			var course = new Course
 			{
-				TermId = 1,
+				TermId = term.Id,
 				Name = "C# 101",
 				StartDate = new DateTime(2021, 9, 1),
 				EndDate = new DateTime(2021, 12, 1),
@@ -45,7 +45,7 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 
 			var firstAssessment = new Assessment
 			{
-				CourseId = 1,
+				CourseId = course.Id,
 				Name = "Task 1",
 				TypeId = 1,
 				DueDate = new DateTime(2021, 10, 1)
@@ -54,7 +54,7 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 
 			var secondAssessment = new Assessment
 			{
-				CourseId = 1,
+				CourseId = course.Id,
 				Name = "Task 2",
 				TypeId = 2,
 				DueDate = new DateTime(2021, 10, 15)

@@ -28,11 +28,15 @@ public class SupportTests
             await Until(() => printed.Text.Contains("Notification: Notification Test: If you see this, notifications are working!"));
         }
 
+        // Another term is saved first, so the test data's records get ids other than 1.
+        await Db.SaveItemAsync(new Term { Name = "Saved before the test data" });
         page.Click("PopulateTestData");
         Assert.Equal("Debug: Add test data?", await page.Answer(true));
         await Until(() => Db.GetItemsAsync<Assessment>().Result.Count(a => a.Name is "Task 1" or "Task 2") == 2);
-        Assert.Contains(await Db.GetItemsAsync<Term>(), t => t.Name == "Fall 2021");
-        Assert.Contains(await Db.GetItemsAsync<Course>(), c => c.Name == "C# 101" && c.InstructorName == "Jordan Sample");
+        var term = Assert.Single(await Db.GetItemsAsync<Term>(), t => t.Name == "Fall 2021");
+        var course = Assert.Single(await Db.GetCoursesForTermAsync(term.Id));
+        Assert.Equal(("C# 101", "Jordan Sample"), (course.Name, course.InstructorName));
+        Assert.Equal(["Task 1", "Task 2"], (await Db.GetAssessmentsForCourseAsync(course.Id)).Select(a => a.Name).Order());
     }
 
     [Fact]
