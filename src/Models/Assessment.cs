@@ -112,6 +112,8 @@ namespace ClassTracker.Models
                     return false;
                 }
                 
+                await CancelNotificationsAsync();
+                
                 var dueNotification = new Notification
                 {
                     Title = "Assessment Due",
@@ -120,8 +122,6 @@ namespace ClassTracker.Models
                     AssessmentId = this.Id
                 };
                 
-                // Existing notifications are not cancelled first, so calling this twice schedules
-                // two reminders.
                 var dueScheduled = await NotificationService.ScheduleNotificationAtomic(dueNotification);
                 
                 Log.Debug($"Assessment notification enabled successfully: {dueScheduled}");

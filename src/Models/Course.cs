@@ -126,6 +126,8 @@ namespace ClassTracker.Models
                     return false;
                 }
                 
+                await CancelNotificationsAsync();
+                
                 // Create notifications for both start and end dates
                 var startNotification = new Notification
                 {

@@ -58,6 +58,8 @@ namespace ClassTracker.Models
                     return false;
                 }
                 
+                await CancelNotificationsAsync();
+                
                 var startNotification = new Notification
                 {
                     Title = "Term Start",

@@ -45,7 +45,13 @@ public class ReminderTests
         Assert.Single(await Reminders(n => n.AssessmentId == assessment.Id));
         await Back();
         await Save(coursePage, true);
-        Assert.Equal(["Course Start", "Course End"], (await Reminders(n => n.CourseId == course.Id)).Select(n => n.Title));
+        var first = await Reminders(n => n.CourseId == course.Id);
+        Assert.Equal(["Course Start", "Course End"], first.Select(n => n.Title));
+        // Saved again, still ticked, with the end a week later: the reminders follow the new dates.
+        coursePage.Get<DatePicker>("CourseEndPicker").Date = Day(67);
+        await Save(coursePage, true);
+        Assert.Equal([("Course Start", Day(3)), ("Course End", Day(67))], (await Reminders(n => n.CourseId == course.Id)).Select(n => (n.Title, n.Time)));
+        Assert.DoesNotContain(await Phone.GetPendingNotificationList(), r => first.Any(n => n.Id == r.NotificationId) || r.Schedule.NotifyTime == Day(60));
         await Back();
         // The term started five days ago: only its end is still ahead.
         await Save(termPage, true);
