@@ -39,7 +39,7 @@ static class Ui
     public static T Get<T>(this Page page, string name) => (T)page.FindByName(name);
 
     public static void Click(this Page page, string text) =>
-        page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text).SendClicked();
+        Phone.OnUiThread(page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text).SendClicked);
 
     public static async Task Until(Func<bool> done)
     {
@@ -61,7 +61,7 @@ static class Ui
     /// <summary>Goes back a page, once the page below has reloaded on appearing.</summary>
     public static async Task Back()
     {
-        await Nav.PopAsync();
+        await Phone.OnUiThread(Nav.PopAsync);
         await Settled(Nav.CurrentPage);
     }
 
@@ -105,15 +105,18 @@ static class Ui
     public static List<T> Items<T>(this Page page, string list) =>
         page.Get<ListView>(list).ItemsSource?.Cast<T>().ToList() ?? [];
 
-    public static void Tap<T>(this Page page, string list, Func<T, bool> which) =>
-        page.Get<ListView>(list).SelectedItem = page.Items<T>(list).Single(which);
+    public static void Tap<T>(this Page page, string list, Func<T, bool> which)
+    {
+        var item = page.Items<T>(list).Single(which);
+        Phone.OnUiThread(() => page.Get<ListView>(list).SelectedItem = item);
+    }
 
     /// <summary>Runs a row's first context action, as a long press and tap on it would.</summary>
     public static void ContextAction(this Page page, string list, object item)
     {
         var cell = (ViewCell)page.Get<ListView>(list).ItemTemplate.CreateContent();
         cell.BindingContext = item;
-        ((IMenuItemController)cell.ContextActions[0]).Activate();
+        Phone.OnUiThread(((IMenuItemController)cell.ContextActions[0]).Activate);
     }
 }
 
