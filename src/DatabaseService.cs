@@ -23,41 +23,47 @@ namespace ClassTracker
                 return;
             }
 
-            // Only one caller may build the connection and tables; a second waiter runs setup
-            // again after the first releases, since the null check is not repeated inside the
-            // lock.
+            // Only one caller may build the connection and tables; a waiter finds the connection
+            // set once the first releases, and the connection is set only when its tables are
+            // ready, so the fast path above never sees it half built.
             await _initSemphore.WaitAsync();
 
             try
             {
+                if (_db is not null)
+                {
+                    return;
+                }
+
                 // The file name must match the path ClearDatabase deletes.
-                _db = new SQLiteAsyncConnection(Path.Combine(FileSystem.AppDataDirectory, "ClassTracker.db3")); 
+                var db = new SQLiteAsyncConnection(Path.Combine(FileSystem.AppDataDirectory, "ClassTracker.db3")); 
 
                 // Statuses are seeded with fixed ids 1 to 4 only when the table is empty, so
                 // existing rows are never duplicated.
-                await _db.CreateTableAsync<CourseStatus>();
-                var statusCount = await _db.Table<CourseStatus>().CountAsync();
+                await db.CreateTableAsync<CourseStatus>();
+                var statusCount = await db.Table<CourseStatus>().CountAsync();
                 if (statusCount == 0)
                 {
                     //Prefill statuses
-                    await _db.InsertAsync(new CourseStatus { Name = "In Progress", Id = 1 });
-                    await _db.InsertAsync(new CourseStatus { Name = "Completed", Id = 2 });
-                    await _db.InsertAsync(new CourseStatus { Name = "Dropped", Id = 3 });
-                    await _db.InsertAsync(new CourseStatus { Name = "Plan To Take", Id = 4 });
+                    await db.InsertAsync(new CourseStatus { Name = "In Progress", Id = 1 });
+                    await db.InsertAsync(new CourseStatus { Name = "Completed", Id = 2 });
+                    await db.InsertAsync(new CourseStatus { Name = "Dropped", Id = 3 });
+                    await db.InsertAsync(new CourseStatus { Name = "Plan To Take", Id = 4 });
                 }
-                await _db.CreateTableAsync<Term>();
-                await _db.CreateTableAsync<Course>();
-                await _db.CreateTableAsync<Assessment>();
-                await _db.CreateTableAsync<AssessmentType>();
-                var typeCount = await _db.Table<AssessmentType>().CountAsync();
+                await db.CreateTableAsync<Term>();
+                await db.CreateTableAsync<Course>();
+                await db.CreateTableAsync<Assessment>();
+                await db.CreateTableAsync<AssessmentType>();
+                var typeCount = await db.Table<AssessmentType>().CountAsync();
                 if(typeCount == 0)
                 {
                     // Assessment types get fixed ids 1 and 2 on an empty table only.
-                    await _db.InsertAsync(new AssessmentType { Name = "Objective", Id = 1 });
-                    await _db.InsertAsync(new AssessmentType { Name = "Performance", Id = 2 });
+                    await db.InsertAsync(new AssessmentType { Name = "Objective", Id = 1 });
+                    await db.InsertAsync(new AssessmentType { Name = "Performance", Id = 2 });
                 }
-                await _db.CreateTableAsync<Note>();
-                await _db.CreateTableAsync<Notification>();
+                await db.CreateTableAsync<Note>();
+                await db.CreateTableAsync<Notification>();
+                _db = db;
             }
             finally
             {

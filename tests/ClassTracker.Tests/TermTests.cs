@@ -1,3 +1,4 @@
+using System.Reflection;
 using ClassTracker.Models;
 using Plugin.LocalNotification;
 using static ClassTracker.Tests.Ui;
@@ -9,6 +10,11 @@ public class TermTests
     [Fact]
     public async Task StartListsTheSavedTerms()
     {
+        // As on a first start: no connection and not every table yet, and two loads at once.
+        await Db.ExecuteNonQueryAsync("DROP TABLE Note");
+        typeof(DatabaseService).GetField("_db", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+        Assert.All(await Host.Phone.OnUiThread(() => Task.WhenAll(Db.GetItemsAsync<Note>(), Db.GetItemsAsync<Note>())), Assert.Empty);
+
         var term = new Term { Name = "Saved before start" };
         await Db.SaveItemAsync(term);
 
