@@ -295,9 +295,9 @@ public class NotificationService
         {
             Log.Debug("Android device detected, checking battery optimization");
 
-            // Instead of using Intents directly, use the Launcher API
-            // which is more compatible for .NET MAUI
-            await Launcher.OpenAsync("package:com.android.settings");
+            // The app's own settings screen holds its battery setting; Launcher throws for a
+            // "package:" address, which no app opens, and that failed the reminder being scheduled.
+            await MainThread.InvokeOnMainThreadAsync(AppInfo.Current.ShowSettingsUI);
         }
         else
         {
