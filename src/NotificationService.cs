@@ -566,8 +566,9 @@ public class NotificationService
         {
             if (!await LocalNotificationCenter.Current.AreNotificationsEnabled())
             {
-                Log.Debug("[CANCEL_ALL] Notifications not enabled, nothing to cancel");
-                return 0;
+                // The stored rows go too, so reconciliation cannot bring the cancelled reminders
+                // back once permission is on again.
+                Log.Debug("[CANCEL_ALL] Notifications not enabled, removing the stored reminders");
             }
 
             var pendingNotifications = await LocalNotificationCenter.Current.GetPendingNotificationList();
