@@ -12,7 +12,7 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 		InitializeComponent();
 		// The load runs without being awaited, so the page appears with "Loading..." and the list
 		// field stays null until the first load completes.
-		LoadScheduledNotifications();
+		_ = LoadScheduledNotifications();
 	}
 
 	private static async void PopulateTestData()
@@ -114,7 +114,7 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 		}
 	}
 
-	private async void LoadScheduledNotifications()
+	private async Task<bool> LoadScheduledNotifications()
 	{
 		try
 		{
@@ -149,6 +149,7 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 			NotificationsListView.ItemsSource = _scheduledNotifications;
 
 			Log.Debug($"DebugPage loaded {_scheduledNotifications.Count} notifications (Active: {activeCount}, Inactive: {inactiveCount})");
+			return true;
 		}
 		catch (Exception ex)
 		{
@@ -156,6 +157,7 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 			NotificationCount.Text = "Error loading notifications";
 			ReconciliationStatus.Text = "Synchronization failed";
 			await DisplayAlert("Error", "Failed to load scheduled notifications", "OK");
+			return false;
 		}
 	}
 
@@ -163,10 +165,11 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 	{
 		try
 		{
-			// LoadScheduledNotifications returns at its first await, so this alert can show before
-			// the list and counts are updated.
-			LoadScheduledNotifications();
-			await DisplayAlert("Success", "Notifications list refreshed with automatic reconciliation", "OK");
+			// The alert shows once the list and counts are updated, and not when the load failed.
+			if (await LoadScheduledNotifications())
+			{
+				await DisplayAlert("Success", "Notifications list refreshed with automatic reconciliation", "OK");
+			}
 		}
 		catch (Exception ex)
 		{
@@ -180,10 +183,11 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 		try
 		{
 			await DisplayAlert("Force Reconciliation", "Performing forced synchronization between database and LocalNotificationCenter...", "OK");
-			// The reload is not awaited, so the completion alert can show before the new counts
-			// appear.
-			LoadScheduledNotifications();
-			await DisplayAlert("Success", "Forced reconciliation completed", "OK");
+			// The completion alert shows once the new counts appear, and not when the reload failed.
+			if (await LoadScheduledNotifications())
+			{
+				await DisplayAlert("Success", "Forced reconciliation completed", "OK");
+			}
 		}
 		catch (Exception ex)
 		{
@@ -216,7 +220,7 @@ public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
 				await DisplayAlert("Success", $"Cancelled {cancelledCount} notification(s)", "OK");
 				// The list is reloaded only when at least one notification was cancelled.
 				// Otherwise the old list and counts stay on screen.
-				LoadScheduledNotifications();
+				await LoadScheduledNotifications();
 			}
 			else
 			{
