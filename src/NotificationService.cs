@@ -56,7 +56,7 @@ public class NotificationService
             }
             Log.Debug($"[SCHEDULE_PERMISSIONS] Notification permissions confirmed for '{notification.Title}'");
 
-            // STEP 1: Save to database first and get the actual ID assigned by the database
+            // Save to database first and get the actual ID assigned by the database
             var databaseService = new DatabaseService();
             // The row is saved before scheduling because the database-assigned id becomes the
             // notification id, so both stores share one key.
@@ -65,7 +65,7 @@ public class NotificationService
             databaseNotificationId = notification.Id;
             Log.Debug($"[DATABASE_SAVE] Successfully saved notification '{notification.Title}' to database with ID {databaseNotificationId}");
 
-            // STEP 2: Create LocalNotificationCenter request using the database ID
+            // Create LocalNotificationCenter request using the database ID
             var request = new NotificationRequest
             {
                 NotificationId = databaseNotificationId,  // Use the ID from the database
@@ -77,7 +77,7 @@ public class NotificationService
                 }
             };
 
-            // STEP 3: Schedule in LocalNotificationCenter
+            // Schedule in LocalNotificationCenter
             localNotificationScheduled = await LocalNotificationCenter.Current.Show(request);
 
             // When Show returns false the row is deleted, so a reminder never stays stored without
@@ -91,7 +91,7 @@ public class NotificationService
             {
                 Log.Debug($"[LOCAL_SCHEDULE_FAILED] Failed to schedule notification '{notification.Title}' in LocalNotificationCenter, cleaning up database record");
                 
-                // STEP 4A: If local scheduling failed, clean up the database record
+                // If local scheduling failed, clean up the database record
                 await CleanupNotificationAfterFailure(databaseNotificationId);
                 return false;
             }
@@ -100,7 +100,7 @@ public class NotificationService
         {
             Log.Error($"[SCHEDULE_ERROR] Failed to schedule notification '{notification.Title}' (DB ID: {databaseNotificationId}, Local Scheduled: {localNotificationScheduled})", ex);
             
-            // STEP 4B: General failure cleanup
+            // General failure cleanup
             if (databaseNotificationId > 0)
             {
                 try
@@ -118,7 +118,7 @@ public class NotificationService
         }
     }
     
-    // STEP 4: Helper method to clean up notifications after scheduling failure
+    // Helper method to clean up notifications after scheduling failure
     private static async Task CleanupNotificationAfterFailure(int notificationId)
     {
         try
@@ -204,13 +204,13 @@ public class NotificationService
                 return false;
             }
             
-            // STEP 1: Save to database first
+            // Save to database first
             var databaseService = new DatabaseService();
             await databaseService.SaveItemAsync(notification);
             databaseNotificationId = notification.Id;
             Log.Debug($"[INTERNAL_DB_SAVE] Saved notification '{notification.Title}' with ID {databaseNotificationId}");
 
-            // STEP 2: Create and schedule local notification
+            // Create and schedule local notification
             var request = new NotificationRequest
             {
                 NotificationId = databaseNotificationId,
@@ -378,7 +378,7 @@ public class NotificationService
         }
     }
     
-    // STEP 5: Helper method to get notifications from database
+    // Helper method to get notifications from database
     private static async Task<List<Notification>> GetDatabaseNotifications()
     {
         try
@@ -397,7 +397,7 @@ public class NotificationService
         }
     }
     
-    // STEP 5: Helper method to get notifications from LocalNotificationCenter
+    // Helper method to get notifications from LocalNotificationCenter
     private static async Task<List<NotificationRequest>> GetLocalNotifications()
     {
         try
@@ -421,7 +421,7 @@ public class NotificationService
         }
     }
     
-    // STEP 5: Reconciliation logic to ensure database and local notifications are synchronized
+    // Reconciliation logic to ensure database and local notifications are synchronized
     private static async Task ReconcileNotifications(List<Notification> databaseNotifications, List<NotificationRequest> localNotifications)
     {
         try
@@ -511,7 +511,7 @@ public class NotificationService
         }
     }
     
-    // STEP 5: Create merged list with persistence status indicators
+    // Create merged list with persistence status indicators
     private static async Task<List<NotificationRequest>> GetMergedNotificationsWithStatus()
     {
         try
@@ -559,7 +559,7 @@ public class NotificationService
         }
     }
     
-    // STEP 5: Enhanced cancel all method that handles both data sources
+    // Cancel all method that handles both data sources
     public static async Task<int> CancelAllNotifications()
     {
         try
