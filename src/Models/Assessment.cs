@@ -38,7 +38,7 @@ namespace ClassTracker.Models
             
             // The limit counts UTF-16 chars, so "a" repeated 100 times passes and 101 fails.
             if (Name.Length > 100)
-                return $"Name cannot exceed {100} characters.";
+                return "Name cannot exceed 100 characters.";
             
             return null;
         }

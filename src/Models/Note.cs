@@ -30,7 +30,7 @@ namespace ClassTracker.Models
                 return "Name cannot be empty.";
             
             if (Name.Length > 100)
-                return $"Name cannot exceed {100} characters.";
+                return "Name cannot exceed 100 characters.";
             
             return null;
         }
@@ -43,7 +43,7 @@ namespace ClassTracker.Models
         {
             // Body can be empty, but if provided must be reasonable length
             if (!string.IsNullOrEmpty(Body) && Body.Length > 2000)
-                return $"Note body cannot exceed {2000} characters.";
+                return "Note body cannot exceed 2000 characters.";
             
             return null;
         }

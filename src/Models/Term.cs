@@ -33,7 +33,7 @@ namespace ClassTracker.Models
                 return "Name cannot be empty.";
             
             if (Name.Length > 100)
-                return $"Name cannot exceed {100} characters.";
+                return "Name cannot exceed 100 characters.";
             
             return null;
         }
