@@ -12,7 +12,7 @@ namespace ClassTracker
     public class DatabaseService
     {
         static SQLiteAsyncConnection _db;
-        static readonly SemaphoreSlim _initSemphore =
+        static readonly SemaphoreSlim _initSemaphore =
             new SemaphoreSlim(1, 1);
 
         async Task Init()
@@ -26,7 +26,7 @@ namespace ClassTracker
             // Only one caller may build the connection and tables; a waiter finds the connection
             // set once the first releases, and the connection is set only when its tables are
             // ready, so the fast path above never sees it half built.
-            await _initSemphore.WaitAsync();
+            await _initSemaphore.WaitAsync();
 
             try
             {
@@ -67,7 +67,7 @@ namespace ClassTracker
             }
             finally
             {
-                _initSemphore.Release();
+                _initSemaphore.Release();
             }
         }
 
