@@ -3,7 +3,7 @@ namespace ClassTracker.Pages;
 using ClassTracker.Models;
 using Plugin.LocalNotification;
 
-public partial class DebugPage : global::Microsoft.Maui.Controls.ContentPage
+public partial class DebugPage : ContentPage
 {
 	private List<NotificationRequest> _scheduledNotifications;
 
